@@ -1,0 +1,3 @@
+using System;
+
+namespace Support { internal class AssemblyInfoAttribute : Attribute { public AssemblyInfoAttribute(string str) { } } }
