@@ -111,8 +111,9 @@ namespace GARRERIA.HrmTimeGetDataLog.Tests
         public void Installer_TakesTheServiceNameFromAppConfigAndTheAccountFromThePayload()
         {
             ServiceDriver driver = InServiceDomain();
-            Assert.Equal(Tuple.Create(driver.ServiceName(), ServiceAccount.LocalSystem), driver.Installer());
-            Assert.Equal(ConfigurationManager.AppSettings["ServiceName"], driver.ServiceName());
+            string serviceName = driver.ServiceName();
+            Assert.Equal(Tuple.Create(serviceName, ServiceAccount.LocalSystem), driver.Installer());
+            Assert.Equal(ConfigurationManager.AppSettings["ServiceName"], serviceName);
         }
 
         [Fact]
