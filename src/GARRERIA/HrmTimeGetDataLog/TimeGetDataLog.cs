@@ -21,8 +21,8 @@ namespace GARRERIA.HrmTimeGetDataLog
 
         /// <summary>
         /// Any failure in setup is logged rather than thrown, so the service object is still
-        /// created. If the failure comes before GARRERIAMain is assigned, the logging call itself
-        /// cannot run.
+        /// created. A failure before GARRERIAMain is assigned has nowhere to be logged, so it is
+        /// thrown as it is.
         /// </summary>
         public TimeGetDataLog()
         {
@@ -54,6 +54,7 @@ namespace GARRERIA.HrmTimeGetDataLog
             catch (Exception exSub)
             {
                 //Log Error
+                if (GARRERIAMain == null) throw;
                 GARRERIAMain.ExceptionManager.LogError(StringTable.GetString(484) + exSub.Message);
             }
         }
