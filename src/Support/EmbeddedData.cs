@@ -23,10 +23,6 @@ namespace Support
 			}
 		}
 
-		public EmbeddedData()
-		{
-		}
-
 		/// <summary>
 		/// Reads in the machine's byte order. The offset plus the value's width must lie inside the
 		/// payload, or BitConverter throws.
@@ -61,21 +57,21 @@ namespace Support
 			int num = 0;
 			if ((EmbeddedData.payload[offset] & 128) == 0)
 			{
-				num = (int)EmbeddedData.payload[offset];
+				num = EmbeddedData.payload[offset];
 				offset += 1;
 			}
 			else if ((EmbeddedData.payload[offset] & 64) == 0)
 			{
-				num = ((int)EmbeddedData.payload[offset] & -129) << 8;
-				num |= (int)EmbeddedData.payload[offset + 1];
+				num = (EmbeddedData.payload[offset] & -129) << 8;
+				num |= EmbeddedData.payload[offset + 1];
 				offset += 2;
 			}
 			else
 			{
-				num = ((int)EmbeddedData.payload[offset] & -193) << 24;
-				num |= (int)EmbeddedData.payload[offset + 1] << 16;
-				num |= (int)EmbeddedData.payload[offset + 2] << 8;
-				num |= (int)EmbeddedData.payload[offset + 3];
+				num = (EmbeddedData.payload[offset] & -193) << 24;
+				num |= EmbeddedData.payload[offset + 1] << 16;
+				num |= EmbeddedData.payload[offset + 2] << 8;
+				num |= EmbeddedData.payload[offset + 3];
 				offset += 4;
 			}
 			if (num < 1)

@@ -20,9 +20,6 @@ namespace Support {
             syncRoot = new object();
         }
 
-        public ResourceDecoder() {
-        }
-
         /// <summary>
         /// Returns the 8-byte public key token in its written order, or null when the assembly is
         /// unsigned or the name cannot be parsed.
@@ -71,8 +68,7 @@ namespace Support {
             }
         }
 
-        internal static byte[] DecodeStream(long tag, object source) {
-            Stream input = source as Stream;
+        internal static byte[] DecodeStream(long tag, Stream input) {
             Stream stream = input;
             MemoryStream result = null;
             // Skips three header bytes. The fourth byte is stored inverted and holds the flags.

@@ -19,10 +19,6 @@ namespace Support
 			}
 		}
 
-		public StringTable()
-		{
-		}
-
 		/// <summary>
 		/// Uses the same length prefix as CopyPackedBlock. The length counts UTF-16 bytes, so 10
 		/// bytes give 5 characters. Strings are interned, so repeated calls return the same
@@ -33,21 +29,21 @@ namespace Support
 			int num = 0;
 			if ((StringTable.payload[offset] & 128) == 0)
 			{
-				num = (int)StringTable.payload[offset];
+				num = StringTable.payload[offset];
 				offset += 1;
 			}
 			else if ((StringTable.payload[offset] & 64) == 0)
 			{
-				num = ((int)StringTable.payload[offset] & -129) << 8;
-				num |= (int)StringTable.payload[offset + 1];
+				num = (StringTable.payload[offset] & -129) << 8;
+				num |= StringTable.payload[offset + 1];
 				offset += 2;
 			}
 			else
 			{
-				num = ((int)StringTable.payload[offset] & -193) << 24;
-				num |= (int)StringTable.payload[offset + 1] << 16;
-				num |= (int)StringTable.payload[offset + 2] << 8;
-				num |= (int)StringTable.payload[offset + 3];
+				num = (StringTable.payload[offset] & -193) << 24;
+				num |= StringTable.payload[offset + 1] << 16;
+				num |= StringTable.payload[offset + 2] << 8;
+				num |= StringTable.payload[offset + 3];
 				offset += 4;
 			}
 			if (num < 1)
