@@ -80,10 +80,10 @@ namespace GARRERIA.HrmTimeGetDataLog
                         objDevice_Remote_Connections.UpdateStatusOfMachine_Off_OnStop();
                     }
             }
-            catch (GARRERIA.Base.Systems.GARRERIAException infChange)
+            catch (GARRERIAException ex)
             {
                 //Log Error
-                GARRERIAMain.ExceptionManager.LogError(StringTable.GetString(135) + infChange.Message);
+                GARRERIAMain.ExceptionManager.LogError(StringTable.GetString(135) + ex.Message);
             }
 
 
@@ -102,7 +102,7 @@ namespace GARRERIA.HrmTimeGetDataLog
 
                     DateTime CurrentDate = Functions.GetDateTimeServer(GARRERIAMain);
 
-                    bool _Check = Hr_Calculate_Timer_Log.Logging(GARRERIAMain, CurrentDate, CurrentDate, GARRERIAMain.UserInfo.ClientMachineName, GARRERIAMain.UserInfo.ClientIP
+                    Hr_Calculate_Timer_Log.Logging(GARRERIAMain, CurrentDate, CurrentDate, GARRERIAMain.UserInfo.ClientMachineName, GARRERIAMain.UserInfo.ClientIP
                         , StringTable.GetString(208)
                         , StringTable.GetString(225)
                         , StringTable.GetString(250)
@@ -121,10 +121,10 @@ namespace GARRERIA.HrmTimeGetDataLog
                         , Service_Type.Get_Data_Log);
                 }
             }
-            catch (Exception infChange)
+            catch (Exception ex)
             {
                 // Every stop failure is logged and swallowed, so the service still stops.
-                GARRERIAMain.ExceptionManager.LogError(StringTable.GetString(275) + infChange.Message);
+                GARRERIAMain.ExceptionManager.LogError(StringTable.GetString(275) + ex.Message);
             }
         }
 
