@@ -21,15 +21,15 @@ namespace GARRERIA.HrmTimeGetDataLog {
         /// </summary>
         public ProjectInstaller() {
             InitializeComponent();
-            Installers.Add(serviceInstaller1());
-            Installers.Add(serviceProcessInstaller1());
+            Installers.Add(CreateServiceInstaller());
+            Installers.Add(CreateServiceProcessInstaller());
         }
 
         /// <summary>
         /// The service name must match the name the running service registers, or the installed
         /// entry will not find it.
         /// </summary>
-        private ServiceInstaller serviceInstaller1()
+        private ServiceInstaller CreateServiceInstaller()
         {
             //Create a new instance of the class ServiceInstaller
             return new ServiceInstaller
@@ -63,13 +63,13 @@ namespace GARRERIA.HrmTimeGetDataLog {
         /// The account kind is read as an int from the embedded payload and cast straight to
         /// ServiceAccount; a value outside the enum is not checked here.
         /// </summary>
-        private ServiceProcessInstaller serviceProcessInstaller1() {
+        private ServiceProcessInstaller CreateServiceProcessInstaller() {
             return new ServiceProcessInstaller
             {
                 Account = (ServiceAccount)EmbeddedData.ReadInt32(0)
             };
         }
-        private void serviceInstaller1_AfterInstall(object sender, InstallEventArgs e) {
+        private void ServiceInstaller_AfterInstall(object sender, InstallEventArgs e) {
 
         }
         protected override void Dispose(bool disposing) {
