@@ -20,7 +20,7 @@ namespace Support
 		}
 
 		/// <summary>
-		/// Uses the same length prefix as CopyPackedBlock. The length counts UTF-16 bytes, so 10
+		/// Uses the same length prefix as EmbeddedData.CopyPackedBlock. The length counts UTF-16 bytes, so 10
 		/// bytes give 5 characters. Strings are interned, so repeated calls return the same
 		/// instance.
 		/// </summary>
